@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using ICSharpCode.SharpZipLic.Zip;
-using ICSharpCode.SharpZipLic.Checksum;
+using ICSharpCode.SharpZipLib.Zip;
+using ICSharpCode.SharpZipLib.Checksum;
 using System.Threading;
 
 namespace Belvotra.IxveLin.Update
@@ -351,9 +351,9 @@ namespace Belvotra.IxveLin.Update
                             string name = theEntry.Name;
 
                             // Creates the entry's parent folder first, since archives do not have
-                            // to list folders before the files in them; a name without a backslash
-                            // gives fileDir itself.
-                            magicalPath = fileDir + name.Substring(0, name.LastIndexOf("\\") + 1);
+                            // to list folders before the files in them; a name without a directory
+                            // separator gives fileDir itself.
+                            magicalPath = fileDir + name.Substring(0, name.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                             if (!Directory.Exists(magicalPath))
                             {
                                 Directory.CreateDirectory(magicalPath);
@@ -407,8 +407,8 @@ namespace Belvotra.IxveLin.Update
         private static bool IsInsideFolder(string baseDir, string path)
         {
             string root = Path.GetFullPath(baseDir);
-            if (!root.EndsWith("\\"))
-                root += "\\";
+            if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                root += Path.DirectorySeparatorChar;
             string full = Path.GetFullPath(path);
             return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
