@@ -256,6 +256,7 @@ namespace Belvotra.IxveLin.Update
                                 this.UpdateStatusBox(string.Format("In progress \"{0}\"\r\nSize={1}({2}%)", this._name, totalSize, percentProgress));
                             }
                         }
+                        fileStream.Close();//结束进程前写完文件
                         actCompleted();
                     }
                 };
