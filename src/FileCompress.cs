@@ -41,7 +41,7 @@ namespace Belvotra.IxveLin.Update
             {
                 // The box shows only the last path segment of each item, while _files keeps the
                 // full paths.
-                string dirpath = item.Substring(item.LastIndexOf("\\") + 1);
+                string dirpath = item.Substring(item.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
                 s.Append(dirpath);
                 s.Append("\r\n");
                 paths.Add(item);

@@ -221,9 +221,9 @@ namespace Belvotra.IxveLin.Update
                     // A single Read is trusted to fill the buffer; a short read would leave zeros
                     // that the CRC and entry still cover.
                     fs.Read(buffer, 0, buffer.Length);
-                    // Cuts up to the last backslash of the base path, e.g. base C:\a\pkg and file
-                    // C:\a\pkg\b\x.dll give pkg\b\x.dll.
-                    string tempfile = strFile.Substring(staticPath.LastIndexOf("\\") + 1);
+                    // Cuts up to the last directory separator of the base path, e.g. base C:\a\pkg
+                    // and file C:\a\pkg\b\x.dll give pkg\b\x.dll.
+                    string tempfile = strFile.Substring(staticPath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                     ZipEntry entry = new ZipEntry(tempfile);
 
                     entry.DateTime = DateTime.Now;
