@@ -25,6 +25,7 @@ namespace Belvotra.IxveLin.Update
         /// </summary>
         private static int percentProgress = 0;           
         private Thread _downloadThread = null; 
+        private WebClient _webClient = null;
      
         /// <summary>
         /// 构造初始化
@@ -128,7 +129,7 @@ namespace Belvotra.IxveLin.Update
                 if (!Directory.Exists(Application.StartupPath + "\\Update\\")) Directory.CreateDirectory(Application.StartupPath + "\\Update\\");
                 int times = 0;
 
-                WebClient wc = new WebClient();
+                WebClient wc = this._webClient = new WebClient();
                 wc.Proxy = WebRequest.DefaultWebProxy;//使用代理.
                 wc.DownloadProgressChanged += (a,b) =>  {
                     try
@@ -237,6 +238,12 @@ namespace Belvotra.IxveLin.Update
                         webRequest.Credentials = CredentialCache.DefaultCredentials;
                         webRequest.AddRange(totalSize);
                         webResponse = (HttpWebResponse)webRequest.GetResponse();
+                        if (webResponse.StatusCode != HttpStatusCode.PartialContent)//服务器不支持断点续传，从头写起
+                        {
+                            fileStream.Close();
+                            fileStream = new FileStream(localFileName, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
+                            totalSize = 0;
+                        }
                         long fileSize = webResponse.ContentLength + totalSize;
                         streamResponse = webResponse.GetResponseStream();
                         int nReadSize = 0;
@@ -415,7 +422,7 @@ namespace Belvotra.IxveLin.Update
         {
             this.SetProxy();
             //重新开启下载线程
-            if (!this._downloadThread.IsAlive) this.btnDown_Click(null, null);
+            if (!this._downloadThread.IsAlive && (this._webClient == null || !this._webClient.IsBusy)) this.btnDown_Click(null, null);
         }
         /// <summary>
         /// 测试代理服务器

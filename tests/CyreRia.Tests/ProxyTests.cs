@@ -67,6 +67,36 @@ namespace Belvotra.IxveLin.Update.Tests
         }
 
         [Fact]
+        public void SetAndDownloadAgainStartsNoSecondDownloadWhileOneRuns()
+        {
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            var requests = new StringBuilder();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient client = server.AcceptTcpClient();
+                    lock (requests) requests.AppendLine(new StreamReader(client.GetStream()).ReadLine());
+                    byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 100000\r\n\r\nstart");
+                    client.GetStream().Write(head, 0, head.Length);//the rest never comes
+                }
+            }) { IsBackground = true }.Start();
+            string url = string.Format("http://127.0.0.1:{0}/CyreRiaFile_zip.bmp", ((IPEndPoint)server.LocalEndpoint).Port);
+            var form = new CyreRia(new[] { url });
+            ((Label)typeof(CyreRia).GetField("txtPath", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Text = Path.GetTempFileName();
+            MethodInfo btnDown = typeof(CyreRia).GetMethod("btnDown_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+            MethodInfo btnPOK = typeof(CyreRia).GetMethod("btnPOK_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            btnDown.Invoke(form, new object[] { null, null });
+            for (int i = 0; i < 100 && requests.Length == 0; i++) Thread.Sleep(100);
+            btnPOK.Invoke(form, new object[] { null, null });
+            Thread.Sleep(2000);
+
+            Assert.Equal("CyreRia", form.Text);
+        }
+
+        [Fact]
         public void PortBoxTakesDigitsEnterAndBackspaceOnly()
         {
             using (var form = new CyreRia(new string[0]))

@@ -97,42 +97,48 @@ namespace Belvotra.IxveLin.Update.Tests
         }
 
         /// <summary>
-        /// Serves the package on 127.0.0.1, answering the first requests with an error; a request
-        /// with a Range header gets the rest from its start. Returns the URL.
+        /// Serves the package on 127.0.0.1, breaking the first requests off halfway with a reset; a
+        /// request with a Range header gets the rest from its start, or the whole package when the
+        /// range is ignored. Returns the URL.
         /// </summary>
-        static string ServePackage(byte[] package, int failures, StringBuilder requests)
+        static string ServePackage(byte[] package, int failures, StringBuilder requests, bool honourRange = true)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var listener = new HttpListener();
-            listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
+            var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             new Thread(() =>
             {
                 while (true)
                 {
-                    HttpListenerContext context = listener.GetContext();
-                    string range = context.Request.Headers["Range"];
-                    lock (requests) requests.AppendLine("GET " + range);
-                    if (failures-- > 0)
-                        context.Response.StatusCode = 500;
-                    else
+                    TcpClient client = listener.AcceptTcpClient();
+                    try
                     {
-                        int from = range == null ? 0 : int.Parse(range.Substring(6).TrimEnd('-'));
-                        if (range != null)
+                        NetworkStream stream = client.GetStream();
+                        var reader = new StreamReader(stream);
+                        string line, range = null;
+                        while ((line = reader.ReadLine()) != "")
+                            if (line.StartsWith("Range: bytes=")) range = line.Substring(13).TrimEnd('-');
+                        lock (requests) requests.AppendLine("GET " + range);
+                        int from = range != null && honourRange ? int.Parse(range) : 0;
+                        string status = range != null && honourRange
+                            ? string.Format("206 Partial Content\r\nContent-Range: bytes {0}-{1}/{2}", from, package.Length - 1, package.Length)
+                            : "200 OK";
+                        byte[] head = Encoding.ASCII.GetBytes(string.Format("HTTP/1.1 {0}\r\nContent-Length: {1}\r\nConnection: close\r\n\r\n", status, package.Length - from));
+                        stream.Write(head, 0, head.Length);
+                        if (failures-- > 0)
                         {
-                            context.Response.StatusCode = 206;
-                            context.Response.AddHeader("Content-Range", string.Format("bytes {0}-{1}/{2}", from, package.Length - 1, package.Length));
+                            stream.Write(package, 0, package.Length / 2);
+                            Thread.Sleep(200);
+                            client.LingerState = new LingerOption(true, 0);
+                            client.Client.Close();
                         }
-                        context.Response.ContentLength64 = package.Length - from;
-                        context.Response.OutputStream.Write(package, from, package.Length - from);
+                        else
+                            stream.Write(package, from, package.Length - from);
                     }
-                    context.Response.Close();
+                    catch (IOException) { }
+                    client.Close();
                 }
             }) { IsBackground = true }.Start();
-            return string.Format("http://127.0.0.1:{0}/CyreRiaFile_zip.bmp", port);
+            return string.Format("http://127.0.0.1:{0}/CyreRiaFile_zip.bmp", ((IPEndPoint)listener.LocalEndpoint).Port);
         }
 
         [Fact]
@@ -158,7 +164,18 @@ namespace Belvotra.IxveLin.Update.Tests
 
             Assert.Equal(package, File.ReadAllBytes(Path.Combine(dir, "Update", "CyreRiaFile.zip")));
             Assert.True(File.Exists(Path.Combine(dir, "Update", "Completed")));
-            Assert.EndsWith("GET bytes=0-" + Environment.NewLine, requests.ToString());
+            Assert.EndsWith("GET 50000" + Environment.NewLine, requests.ToString());
+        }
+
+        [Fact]
+        public void ResumeFromServerIgnoringRangeKeepsOnlyTheWholePackage()
+        {
+            string dir = CopyUpdater(NewRoot());
+            byte[] package = Enumerable.Range(0, 100000).Select(i => (byte)(i * 3)).ToArray();
+
+            RunUpdater(dir, ServePackage(package, 2, new StringBuilder(), false));
+
+            Assert.Equal(package, File.ReadAllBytes(Path.Combine(dir, "Update", "CyreRiaFile.zip")));
         }
     }
 }
