@@ -43,9 +43,7 @@ namespace Belvotra.IxveLin.Update
                         FileStream fls = null;
                         try
                         {
-                            // The file is opened for ReadWrite, not Read, so a file another
-                            // process holds read-only is treated as locked and skipped.
-                            fls = f.Open(System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite);
+                            fls = f.Open(System.IO.FileMode.Open, System.IO.FileAccess.Read);
                         }
                         catch (Exception)
                         {
@@ -119,7 +117,7 @@ namespace Belvotra.IxveLin.Update
                         FileStream fls = null;
                         try
                         {
-                            fls = f.Open(System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite);
+                            fls = f.Open(System.IO.FileMode.Open, System.IO.FileAccess.Read);
                         }
                         catch (Exception)
                         {
@@ -281,6 +279,7 @@ namespace Belvotra.IxveLin.Update
                         {
                             if (theEntry.Name != String.Empty)
                             {
+                                Directory.CreateDirectory(Path.GetDirectoryName(targetDir + theEntry.Name));//文件夹不一定单独列出
                                 using (FileStream streamWriter = File.Create(targetDir + theEntry.Name))
                                 {
                                     while (true)
@@ -352,8 +351,8 @@ namespace Belvotra.IxveLin.Update
 
                             // Creates the entry's parent folder first, since archives do not have
                             // to list folders before the files in them; a name without a directory
-                            // separator gives fileDir itself.
-                            magicalPath = fileDir + name.Substring(0, name.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+                            // separator ('/' or '\\') gives fileDir itself.
+                            magicalPath = fileDir + name.Substring(0, name.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar }) + 1);
                             if (!Directory.Exists(magicalPath))
                             {
                                 Directory.CreateDirectory(magicalPath);
@@ -383,7 +382,7 @@ namespace Belvotra.IxveLin.Update
                                 {
                                     // A failure on one entry is logged and extraction goes on with
                                     // the next entry.
-                                    FileWriteClass.AddError(string.Format("{0}==更新程序== while ==\r\n-->{1}\r\n-->{2}\r\n--->{3}\r\n\r\n)", DateTime.Now, magicalPath, e.Data, e.StackTrace));
+                                    FileWriteClass.AddError(string.Format("{0}==更新程序== while ==\r\n-->{1}\r\n-->{2}\r\n--->{3}\r\n\r\n)", DateTime.Now, magicalPath, e.Message, e.StackTrace));
                                 }
                             }
                         }
@@ -392,7 +391,7 @@ namespace Belvotra.IxveLin.Update
                 }
                 catch (Exception exception)
                 {
-                    FileWriteClass.AddError(string.Format("{0}==更新程序==\r\n-->{1}\r\n--->{2}\r\n\r\n)", DateTime.Now, exception.Data, exception.StackTrace));
+                    FileWriteClass.AddError(string.Format("{0}==更新程序==\r\n-->{1}\r\n--->{2}\r\n\r\n)", DateTime.Now, exception.Message, exception.StackTrace));
                     s.Close();
                     // On any error outside a single entry the stream is closed first so the
                     // package file is no longer locked, then it is deleted.

@@ -22,7 +22,7 @@ namespace Belvotra.IxveLin.Update
             {
                 // A logging failure is shown in a message box, so this blocks until the user
                 // closes it.
-                System.Windows.Forms.MessageBox.Show(string.Format("{0}\r\n{1}", e.Data, e.StackTrace));
+                System.Windows.Forms.MessageBox.Show(string.Format("{0}\r\n{1}", e.Message, e.StackTrace));
             }
         }
 

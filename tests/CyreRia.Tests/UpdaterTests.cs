@@ -46,6 +46,7 @@ namespace Belvotra.IxveLin.Update.Tests
         {
             using (var zip = new ZipOutputStream(File.Create(path)))
             {
+                zip.NameTransform = null;//names as given, with '\\' as some zip tools write them
                 foreach (string name in names)
                 {
                     zip.PutNextEntry(new ZipEntry(name));
@@ -68,13 +69,14 @@ namespace Belvotra.IxveLin.Update.Tests
             string root = NewRoot();
             string dir = CopyUpdater(root);
             Directory.CreateDirectory(Path.Combine(dir, "blocked.txt"));
-            WritePackage(Path.Combine(dir, "Update", "CyreRiaFile.zip"), "a.txt", "../outside.txt", "blocked.txt", "sub/b.txt");
+            WritePackage(Path.Combine(dir, "Update", "CyreRiaFile.zip"), "a.txt", "../outside.txt", "blocked.txt", "sub/b.txt", "win\\sub\\c.txt");
             File.Create(Path.Combine(dir, "Update", "Completed")).Close();
 
             RunUpdater(dir, "1 2 3 4 5");
 
             Assert.Equal("data of a.txt", File.ReadAllText(Path.Combine(dir, "a.txt")));
             Assert.Equal("data of sub/b.txt", File.ReadAllText(Path.Combine(dir, "sub", "b.txt")));
+            Assert.Equal("data of win\\sub\\c.txt", File.ReadAllText(Path.Combine(dir, "win", "sub", "c.txt")));
             Assert.False(File.Exists(Path.Combine(root, "outside.txt")));
             Assert.Contains("blocked.txt", File.ReadAllText(Path.Combine(dir, "UpdateError.txt"), Encoding.GetEncoding("gb2312")));
             Assert.False(File.Exists(Path.Combine(dir, "Update", "CyreRiaFile.zip")));
