@@ -91,7 +91,7 @@ namespace Belvotra.IxveLin.Update
         private void btnSave_Click(object sender, EventArgs e)
         {
             SaveFileDialog sv = new SaveFileDialog();
-            sv.Filter = ".zip|.zip";
+            sv.Filter = ".zip|*.zip";
             // The default save name ends in .bmp even though the filter is .zip; whatever name is
             // accepted is used as is.
             sv.FileName = "CyreRiaFile_zip.bmp";
@@ -100,6 +100,7 @@ namespace Belvotra.IxveLin.Update
                 // total is shared by the worker and the UI callbacks; it is only written on the
                 // worker thread.
                 int total = 0;
+                pgbComp.Value = 0;
                 SuperfluityClass.RunThread(() =>
                 {
                     FileCompression.ZipFile(_files, sv.FileName, () =>
