@@ -62,7 +62,7 @@ namespace Belvotra.IxveLin.Update
                         return;
                     }
                 }
-                catch (FileNotFoundException ex)
+                catch (Exception ex)
                 {
                     MessageBox.Show(ex.Message);
                 }
