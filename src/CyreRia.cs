@@ -169,7 +169,7 @@ namespace Belvotra.IxveLin.Update
                                 {
                                 }
                             }, this);
-                            this._downloadThread = SuperfluityClass.RunThread(() => this.DownloadFile1(this._url, dpath));
+                            this._downloadThread = SuperfluityClass.RunThread(() => this.ResumeDownloadFile(this._url, dpath));
                         }
                     }
                     else actCompleted.Invoke();
@@ -181,7 +181,7 @@ namespace Belvotra.IxveLin.Update
             }
         }
 
-        private void DownloadFile1(string downloadFileName, string localFileName)
+        private void ResumeDownloadFile(string downloadFileName, string localFileName)
         {
             if (downloadFileName.EndsWith("//")) { return; }
             Action actCompleted = () =>
@@ -376,7 +376,7 @@ namespace Belvotra.IxveLin.Update
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void UpdateTest1_SizeChanged(object sender, EventArgs e)
+        private void CyreRia_SizeChanged(object sender, EventArgs e)
         {
             if (this.WindowState == FormWindowState.Minimized)
             {
@@ -703,7 +703,7 @@ namespace Belvotra.IxveLin.Update
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "CyreRia";
             this.WindowState = System.Windows.Forms.FormWindowState.Minimized;
-            this.SizeChanged += new System.EventHandler(this.UpdateTest1_SizeChanged);
+            this.SizeChanged += new System.EventHandler(this.CyreRia_SizeChanged);
             this.menuIcon.ResumeLayout(false);
             this.ResumeLayout(false);
             this.PerformLayout();
