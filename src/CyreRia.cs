@@ -442,7 +442,7 @@ namespace Belvotra.IxveLin.Update
         /// <param name="e"></param>
         private void txtPort_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (!Char.IsNumber(e.KeyChar) && e.KeyChar != '\r' && e.KeyChar != 8)
+            if (!Char.IsNumber(e.KeyChar) && e.KeyChar != '\r' && e.KeyChar != (char)Keys.Back)
             {
                 e.Handled = true;
             }
