@@ -76,7 +76,7 @@ namespace Belvotra.IxveLin.Update
         /// Unpacks the chosen package into a "test" folder beside it; no control in the designer
         /// code is wired to this handler.
         /// </summary>
-        private void btnFiles_Click0(object sender, EventArgs e)
+        private void btnUnZip_Click(object sender, EventArgs e)
         {
             OpenFileDialog fd = new OpenFileDialog();
             fd.Multiselect = true;

@@ -329,7 +329,7 @@ namespace Belvotra.IxveLin.Update
 
                     if (!fileDir.EndsWith("\\"))
                         fileDir += "\\";
-                    string magicalPath = fileDir;
+                    string entryPath = fileDir;
 
                     while ((theEntry = s.GetNextEntry()) != null)
                     {
@@ -339,10 +339,10 @@ namespace Belvotra.IxveLin.Update
                             continue;
                         if (theEntry.IsDirectory)//遇到文件夹不进行解压
                         {
-                            magicalPath = fileDir + theEntry.Name;
-                            if (!Directory.Exists(magicalPath))
+                            entryPath = fileDir + theEntry.Name;
+                            if (!Directory.Exists(entryPath))
                             {
-                                Directory.CreateDirectory(magicalPath);
+                                Directory.CreateDirectory(entryPath);
                             }
                         }
                         else
@@ -352,19 +352,19 @@ namespace Belvotra.IxveLin.Update
                             // Creates the entry's parent folder first, since archives do not have
                             // to list folders before the files in them; a name without a directory
                             // separator ('/' or '\\') gives fileDir itself.
-                            magicalPath = fileDir + name.Substring(0, name.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar }) + 1);
-                            if (!Directory.Exists(magicalPath))
+                            entryPath = fileDir + name.Substring(0, name.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar }) + 1);
+                            if (!Directory.Exists(entryPath))
                             {
-                                Directory.CreateDirectory(magicalPath);
+                                Directory.CreateDirectory(entryPath);
                             }
 
-                            magicalPath = fileDir + name;
+                            entryPath = fileDir + name;
 
-                            if (!string.IsNullOrWhiteSpace(magicalPath))
+                            if (!string.IsNullOrWhiteSpace(entryPath))
                             {
                                 try
                                 {
-                                    FileStream streamWriter = File.Create(magicalPath);
+                                    FileStream streamWriter = File.Create(entryPath);
 
                                     int size = 2048;
                                     byte[] data = new byte[size];
@@ -382,7 +382,7 @@ namespace Belvotra.IxveLin.Update
                                 {
                                     // A failure on one entry is logged and extraction goes on with
                                     // the next entry.
-                                    FileWriteClass.AddError(string.Format("{0}==更新程序== while ==\r\n-->{1}\r\n-->{2}\r\n--->{3}\r\n\r\n)", DateTime.Now, magicalPath, e.Message, e.StackTrace));
+                                    FileWriteClass.AddError(string.Format("{0}==更新程序== while ==\r\n-->{1}\r\n-->{2}\r\n--->{3}\r\n\r\n)", DateTime.Now, entryPath, e.Message, e.StackTrace));
                                 }
                             }
                         }
