@@ -79,7 +79,7 @@ namespace Belvotra.IxveLin.Update
                             ProgressAct();
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
 
                 }
@@ -143,7 +143,7 @@ namespace Belvotra.IxveLin.Update
                         Thread.Sleep(SleepTimer);
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
 
                 }
@@ -302,7 +302,7 @@ namespace Belvotra.IxveLin.Update
                     s.Close();
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Any error during extraction deletes the source package, so a failed unpack
                 // cannot be retried from the same file.

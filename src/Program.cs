@@ -28,7 +28,7 @@ namespace Belvotra.IxveLin.Update
                 {
                     HandleRunningInstance(instance);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     
                 }
@@ -158,7 +158,7 @@ namespace Belvotra.IxveLin.Update
                     if (p.MainModule.FileName == path) p.Kill();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }

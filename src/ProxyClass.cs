@@ -109,7 +109,7 @@ namespace Belvotra.IxveLin.Update
                     // before the test to check new settings.
                     client.Proxy = WebRequest.DefaultWebProxy;
                     client.Encoding = Encoding.Default;
-                    string temp = client.DownloadString("http://service.update.example/link.html");
+                    client.DownloadString("http://service.update.example/link.html");
                     // Any response body counts as success; only an exception means failure.
                     return true;
                 }

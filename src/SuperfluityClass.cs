@@ -12,8 +12,7 @@ namespace Belvotra.IxveLin.Update
         /// </summary>
         public static Thread RunThread(this Action act)
         {
-            ThreadStart th1 = new ThreadStart(act);
-            Thread thread = new Thread(th1);
+            Thread thread = new Thread(new ThreadStart(act));
             thread.IsBackground = true;
             thread.Start();
             return thread;
@@ -21,10 +20,9 @@ namespace Belvotra.IxveLin.Update
 
         public static void RunThread(this Action act,AsyncCallback callBack)
         {
-            ThreadStart th1 = new ThreadStart(act);
             // Runs the delegate on a thread-pool thread; the callback is invoked there, not on the
             // UI thread.
-            th1.BeginInvoke(callBack,null);
+            act.BeginInvoke(callBack,null);
         }
 
         public static void InvokeRun(this Action act, Form form)
